@@ -1,0 +1,14 @@
+using System.Data;
+
+namespace NotaDeEntrega.DA.Entities
+{
+    public class Carpetas
+    {
+        private DataTable dtCarpetas = null;
+        public DataTable DtCarpetas
+        {
+            get { return dtCarpetas; }
+            set { dtCarpetas = value; }
+        }
+    }
+}

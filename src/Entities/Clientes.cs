@@ -1,0 +1,15 @@
+using System.Data;
+
+namespace NotaDeEntrega.DA.Entities
+{
+    public class Clientes
+    {
+        private DataTable dtclientes = null;
+
+        public DataTable Dtclientes
+        {
+            get { return dtclientes; }
+            set { dtclientes = value; }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Data;
+
+namespace NotaDeEntrega.DA.Entities
+{
+    public class Internos
+    {
+        private DataTable internos = null;
+
+        public DataTable Internos1
+        {
+            get { return internos; }
+            set { internos = value; }
+        }
+    }
+}
