@@ -51,11 +51,12 @@ namespace NotaDeEntrega.DA.DA
                 //Compruebo la version actual de Sofware
                 String versionEnsamblado = ConfigurationManager.AppSettings["VersionEnsamblado"].ToString();
                 string versionString;
+                string urlActualizacion = ConfigurationManager.AppSettings["UrlActualizacion"] ?? "http://updates.example/sistemas/NotasDeEntrega/cliente/";
 
                 //Compruebo la version de la página
                 WebClient client = new WebClient();
 
-                string versionURL = (client.DownloadString("http://updates.example/sistemas/NotasDeEntrega/cliente//version.txt"));
+                string versionURL = (client.DownloadString(urlActualizacion + "version.txt"));
                 versionString = versionURL.ToString();
 
                 if (!versionString.Contains(versionEnsamblado))
@@ -64,7 +65,7 @@ namespace NotaDeEntrega.DA.DA
                     if (dr == System.Windows.Forms.DialogResult.Yes)
                     {
                         //Abro la descarga del instalador
-                        System.Diagnostics.Process.Start("http://updates.example/sistemas/NotasDeEntrega/cliente/setupNotaDeEntregaCliente.exe");
+                        System.Diagnostics.Process.Start(urlActualizacion + "setupNotaDeEntregaCliente.exe");
                         Save("VersionEnsamblado", versionString);
                         //Cerrar el Programa
                         Application.Exit();                       
