@@ -40,11 +40,7 @@ namespace NotaDeEntrega.Stubs.SqlServer
                     }
                     else if (nueva && lote.Trim() != "")
                     {
-                        using (SqliteCommand cmd = cnn.CreateCommand())
-                        {
-                            cmd.CommandText = Regex.Replace(lote, @"\bint\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)", "INTEGER", RegexOptions.IgnoreCase);
-                            cmd.ExecuteNonQuery();
-                        }
+                        Ejecutar(cnn, Regex.Replace(lote, @"\bint\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)", "INTEGER", RegexOptions.IgnoreCase));
                     }
                 }
             }
