@@ -1,5 +1,6 @@
 using System.Data;
 using System.Linq;
+using System.Windows.Forms;
 using NotaDeEntrega.DA.DA;
 using NotaDeEntrega.DA.Entities;
 using Xunit;
@@ -74,10 +75,28 @@ namespace NotaDeEntrega.DA.Tests
             Assert.Single(Filas("27-6"));
         }
 
+        private TransportistasDA sinServidor = new TransportistasDA("Data Source=127.0.0.1,1;User ID=sa;Password=sa;Connect Timeout=2");
+
         [Fact]
         public void LoadTransportistas_sin_servidor_devuelve_null()
         {
-            Assert.Null(new TransportistasDA("Data Source=127.0.0.1,1;User ID=sa;Password=sa;Connect Timeout=2").LoadTransportistas());
+            Transportistas transportistas = new Transportistas();
+            Dialogos.Responder(DialogResult.OK, () => transportistas = sinServidor.LoadTransportistas());
+            Assert.Null(transportistas);
+        }
+
+        [Fact]
+        public void Save_Update_y_Delete_sin_servidor_avisan_el_error()
+        {
+            Assert.Collection(Dialogos.Responder(DialogResult.OK, () =>
+                {
+                    sinServidor.Save("Ana", "Ana SA", "27-7", "Calle 1");
+                    sinServidor.Update("1", "Ana", "Ana SA", "27-7", "Calle 1");
+                    sinServidor.Delete("1");
+                }),
+                texto => Assert.StartsWith("No se puede guardar el transportista.", texto),
+                texto => Assert.StartsWith("No se puede modificar el transportista.", texto),
+                texto => Assert.StartsWith("No se puede eliminar el transportista.", texto));
         }
     }
 }

@@ -41,8 +41,9 @@ namespace NotaDeEntrega.DA.DA
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("No se pueden cargar los transportistas. " + ex.Message.ToString());
                 return null;
             }
             finally
@@ -70,9 +71,9 @@ namespace NotaDeEntrega.DA.DA
                     }
                 }
             }
-            catch (Exception )
+            catch (Exception ex)
             {
-
+                MessageBox.Show("No se puede guardar el transportista. " + ex.Message.ToString());
             }
         }
 
@@ -149,9 +150,9 @@ namespace NotaDeEntrega.DA.DA
                     }
                 }
             }
-            catch (Exception )
+            catch (Exception ex)
             {
-               
+                MessageBox.Show("No se puede modificar el transportista. " + ex.Message.ToString());
             }
         }
 
@@ -171,9 +172,9 @@ namespace NotaDeEntrega.DA.DA
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                MessageBox.Show("No se puede eliminar el transportista. " + ex.Message.ToString());
             }
             finally
             {

@@ -51,7 +51,7 @@ namespace NotaDeEntrega.DA.DA
                 //Compruebo la version actual de Sofware
                 String versionEnsamblado = ConfigurationManager.AppSettings["VersionEnsamblado"].ToString();
                 string versionString;
-                string urlActualizacion = ConfigurationManager.AppSettings["UrlActualizacion"] ?? "http://updates.example/sistemas/NotasDeEntrega/cliente/";
+                string urlActualizacion = ConfigurationManager.AppSettings["UrlActualizacion"] ?? "https://updates.example/sistemas/NotasDeEntrega/cliente/";
 
                 //Compruebo la version de la página
                 WebClient client = new WebClient();
