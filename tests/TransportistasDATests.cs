@@ -10,6 +10,7 @@ namespace NotaDeEntrega.DA.Tests
     public class TransportistasDATests
     {
         private TransportistasDA transportistasDA = new TransportistasDA(Servidor.ConnectionString);
+        private TransportistasDA sinServidor = new TransportistasDA("Data Source=127.0.0.1,1;User ID=sa;Password=sa;Connect Timeout=2");
 
         private DataRow[] Filas(string cuit)
         {
@@ -74,8 +75,6 @@ namespace NotaDeEntrega.DA.Tests
             Assert.Empty(Filas("27-5"));
             Assert.Single(Filas("27-6"));
         }
-
-        private TransportistasDA sinServidor = new TransportistasDA("Data Source=127.0.0.1,1;User ID=sa;Password=sa;Connect Timeout=2");
 
         [Fact]
         public void LoadTransportistas_sin_servidor_devuelve_null()
