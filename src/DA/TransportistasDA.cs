@@ -19,7 +19,7 @@ namespace NotaDeEntrega.DA.DA
         {
             SqlDataAdapter dtAdapter;
             DataTable dataTable;
-            Transportistas transportistasDA;
+            Transportistas transportistas;
 
             try
             {
@@ -35,9 +35,9 @@ namespace NotaDeEntrega.DA.DA
                         dataTable = new DataTable();
                         dtAdapter.Fill(dataTable);
 
-                        transportistasDA = new Transportistas();
-                        transportistasDA.Dttransportistas = dataTable;
-                        return transportistasDA;
+                        transportistas = new Transportistas();
+                        transportistas.Dttransportistas = dataTable;
+                        return transportistas;
                     }
                 }
             }
