@@ -50,18 +50,16 @@ namespace NotaDeEntrega.DA.DA
             {
                 //Compruebo la version actual de Sofware
                 String versionEnsamblado = ConfigurationManager.AppSettings["VersionEnsamblado"].ToString();
-                string versionString;
                 string urlActualizacion = ConfigurationManager.AppSettings["UrlActualizacion"] ?? "https://updates.example/sistemas/NotasDeEntrega/cliente/";
 
                 //Compruebo la version de la página
                 WebClient client = new WebClient();
 
-                string versionURL = (client.DownloadString(urlActualizacion + "version.txt"));
-                versionString = versionURL.ToString();
+                string versionString = client.DownloadString(urlActualizacion + "version.txt");
 
                 if (!versionString.Contains(versionEnsamblado))
                 {
-                    DialogResult dr = MessageBox.Show("Nueva versión disponible" + "\n\n" + "\n" + "¿Actualizar a la versión " + versionURL + "?", "Actualización Dispomible", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk);
+                    DialogResult dr = MessageBox.Show("Nueva versión disponible" + "\n\n" + "\n" + "¿Actualizar a la versión " + versionString + "?", "Actualización Dispomible", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk);
                     if (dr == System.Windows.Forms.DialogResult.Yes)
                     {
                         //Abro la descarga del instalador
